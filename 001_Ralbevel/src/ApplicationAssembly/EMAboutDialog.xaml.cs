@@ -9,7 +9,6 @@ namespace Ralbevel.ApplicationAssembly
     using System.Windows.Interop;
     using System.Windows.Media.Animation;
     using System.Windows.Shapes;
-    using SyreFenAssembly;
 
     /// <summary>
     /// About dialog of the application
@@ -151,7 +150,7 @@ namespace Ralbevel.ApplicationAssembly
             {
                 #region CONS_1
                 Ralbevel.Registration.RegSys.RegSys RegSys = new Ralbevel.Registration.RegSys.RegSys(demodays, trialdays);
-                if (RegSys.RegState == Ralbevel.Registration.RegSys.RegSys.RegistrationState.REG1)
+                if (RegSys.RegState == Ralbevel.Registration.RegSys.RegSys.RegStates.REGISTERED)
                 {
                     DateTime date = DateTime.Now;
                     // The expiry is counted from now, not from a stored date. With 30 remaining

@@ -5,12 +5,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using SyreFenAssembly;
+using static Ralbevel.ApplicationAssembly.SyreFenAssembly;
 using Ralbevel.Registration.RegSys4;
 using RegSys = Ralbevel.Registration.RegSys;
 using Ralbevel.ApplicationUtils;
 using Ralbevel.Localization;
-using Ralbevel.Localization.Implementations;
 using Microsoft.Win32;
 
 namespace Ralbevel.ApplicationAssembly

@@ -18,8 +18,6 @@ using Ralbevel.Registration.RegSys4;
 using Microsoft.Win32;
 using Ralbevel.ApplicationUtils;
 using System.Reflection;
-using BMP.User.Controls.Win.Controls;
-using Ralbevel.ApplicationAssembly.Converter;
 using System.Windows.Interop;
 
 namespace Ralbevel.ApplicationAssembly

@@ -251,7 +251,7 @@ namespace Ralbevel.ApplicationAssembly
                     registrationOK = true;
                 }
             }
-            else if (this.assemblyRegSys.RegState != Ralbevel.Registration.RegSys.RegSys.RegStates.FULL || this.assemblyRegSys.RemainingUpdateDays == 0)
+            else if (this.assemblyRegSys.RegState != Ralbevel.Registration.RegSys.RegSys.RegStates.REGISTERED || this.assemblyRegSys.RemainingUpdateDays == 0)
             {
                 EMRegistrationDialog registrationDialog = null;
 
