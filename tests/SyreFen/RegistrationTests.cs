@@ -1,7 +1,10 @@
 using System;
+using System.IO;
 using System.Security.Cryptography;
+using System.Xml.Linq;
 using Ralbevel.ApplicationAssembly;
 using Ralbevel.Exceptions;
+using Ralbevel.Registration;
 using Ralbevel.Registration.RegSys;
 using Ralbevel.Registration.RegSys4;
 using Xunit;
@@ -33,6 +36,26 @@ namespace Tests.SyreFen
         public void ServiceMessagesMapToErrorCodes(string message, RegSys4Exception.REGSYS4_ERRORCODES expected)
         {
             Assert.Equal(expected, RegSys4Exception.GetRegSys4Error(message).Error);
+        }
+
+        [Theory]
+        [InlineData(1, "http://www.vendor.example/setup.exe", true)]
+        [InlineData(1, "ftp://www.vendor.example/setup.exe", true)]
+        [InlineData(0, "http://www.vendor.example/setup.exe", false)]
+        [InlineData(-1, "http://www.vendor.example/setup.exe", false)]
+        [InlineData(1, "setup.exe", false)]
+        [InlineData(1, "", false)]
+        public void AnUpdateIsAvailableOnlyForANewerVersionThanInstallXmlWithAValidUrl(int majorStep, string url, bool expected)
+        {
+            string setupVersion = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install.xml"))
+                .Root.Element("SetupVersion").Attribute("Value").Value;
+            var installed = new Version(setupVersion);
+            var offered = new Version(installed.Major + majorStep, installed.Minor, installed.Build, installed.Revision);
+
+            var info = new UpdateInfo(offered.ToString(), url, "", "");
+
+            Assert.Equal(setupVersion, info.InstalledVersion);
+            Assert.Equal(expected, info.IsUpdateAvailable);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Media.Animation;
 
 using Ralbevel.Exceptions;
+using Ralbevel.Localization;
 
 namespace MovieSaver4
 {
@@ -16,6 +17,8 @@ namespace MovieSaver4
         {
             // gu receives this instance before InitializeComponent is called from Main.
             gu(this);
+            // The texts come from the XML files in the translation folder beside the program.
+            TranslationManager.Instance.TranslationProvider = new XMLTranslationProvider("MovieSaver4", typeof(App).Assembly);
         }
 
         /// <summary>

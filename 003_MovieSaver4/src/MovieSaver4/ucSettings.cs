@@ -196,6 +196,9 @@ namespace MovieSaver4
 
         private void comboLanguage_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The first selection comes with the language list, before the entries exist.
+            if (!_isInitialized) return;
+
             // Rewriting the header entries can change the selection, and that must not count as a
             // user choice.
             _isInitialized = false;
