@@ -10,7 +10,7 @@ namespace Tests.MovieSaver4
     public class CookieAwareWebClientTests
     {
         [Fact]
-        public void ACookieSetByOneResponseIsSentWithTheNextRequest()
+        public async Task ACookieSetByOneResponseIsSentWithTheNextRequest()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
@@ -35,7 +35,7 @@ namespace Tests.MovieSaver4
                 var client = new CookieAwareWebClient();
                 Assert.Equal("set", client.DownloadString(prefix + "login"));
                 Assert.Equal("session=abc123", client.DownloadString(prefix + "video"));
-                server.Wait();
+                await server;
             }
         }
     }
