@@ -630,6 +630,7 @@ namespace Ralbevel.ApplicationAssembly
                 {
                 }
                 
+                CheckProfilesCompleted();
             }
         }
 
