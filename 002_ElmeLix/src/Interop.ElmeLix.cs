@@ -54,11 +54,23 @@ namespace ElmeLix
         public virtual extern void StartDownload();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(2)]
         public virtual extern void CancelDownload();
+        [method: MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        public virtual extern event _IRtmpComEvents_RtmpProgressEventHandler RtmpProgress;
+        [method: MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        public virtual extern event _IRtmpComEvents_RtmpStartEventHandler RtmpStart;
+        [method: MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        public virtual extern event _IRtmpComEvents_RtmpStopEventHandler RtmpStop;
+        [method: MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        public virtual extern event _IRtmpComEvents_RtmpErrorEventHandler RtmpError;
     }
 
-    [ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden), ComEventInterface(typeof(_IRtmpComEvents), typeof(_IRtmpComEvents_EventProvider))]
     public interface _IRtmpComEvents_Event
     {
+        event _IRtmpComEvents_RtmpProgressEventHandler RtmpProgress;
+        event _IRtmpComEvents_RtmpStartEventHandler RtmpStart;
+        event _IRtmpComEvents_RtmpStopEventHandler RtmpStop;
+        event _IRtmpComEvents_RtmpErrorEventHandler RtmpError;
     }
 
     /// <summary>

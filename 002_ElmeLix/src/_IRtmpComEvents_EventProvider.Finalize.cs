@@ -5,6 +5,30 @@ namespace ElmeLix
 
     internal sealed partial class _IRtmpComEvents_EventProvider
     {
+        event _IRtmpComEvents_RtmpProgressEventHandler _IRtmpComEvents_Event.RtmpProgress
+        {
+            add { this.add_RtmpProgress(value); }
+            remove { this.remove_RtmpProgress(value); }
+        }
+
+        event _IRtmpComEvents_RtmpStartEventHandler _IRtmpComEvents_Event.RtmpStart
+        {
+            add { this.add_RtmpStart(value); }
+            remove { this.remove_RtmpStart(value); }
+        }
+
+        event _IRtmpComEvents_RtmpStopEventHandler _IRtmpComEvents_Event.RtmpStop
+        {
+            add { this.add_RtmpStop(value); }
+            remove { this.remove_RtmpStop(value); }
+        }
+
+        event _IRtmpComEvents_RtmpErrorEventHandler _IRtmpComEvents_Event.RtmpError
+        {
+            add { this.add_RtmpError(value); }
+            remove { this.remove_RtmpError(value); }
+        }
+
         /// <summary>
         /// The clean-up Dispose runs under this name: every sink still advised is unadvised and the
         /// connection point is released. Failures are ignored, as the component may already be

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using ElmeLix;
 using Xunit;
@@ -60,14 +61,24 @@ namespace Tests.ElmeLix
         private void OnOtherProgress(int value) { }
         private void OnStart() { }
 
+        /// <summary>
+        /// The provider the runtime creates for a subscription to RtmpComClass: the one the event
+        /// interface's ComEventInterface attribute names, over the component.
+        /// </summary>
+        private _IRtmpComEvents_Event CreateProvider()
+        {
+            var named = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(typeof(_IRtmpComEvents_Event), typeof(ComEventInterfaceAttribute));
+            return (_IRtmpComEvents_Event)Activator.CreateInstance(named.EventProvider, component);
+        }
+
         [Fact]
         public void EachAddAdvisesItsOwnSinkAndAnEventReachesOnlyItsHandler()
         {
-            var provider = new _IRtmpComEvents_EventProvider(component);
+            var provider = CreateProvider();
 
-            provider.add_RtmpProgress(OnProgress);
-            provider.add_RtmpProgress(OnProgress);
-            provider.add_RtmpStop(OnStop);
+            provider.RtmpProgress += OnProgress;
+            provider.RtmpProgress += OnProgress;
+            provider.RtmpStop += OnStop;
 
             Assert.Equal(typeof(_IRtmpComEvents).GUID, component.RequestedInterface);
             Assert.Equal(3, component.Sinks.Count);
@@ -84,15 +95,15 @@ namespace Tests.ElmeLix
         [Fact]
         public void RemovingAHandlerUnadvisesItsSinkAndAHandlerNeverAddedChangesNothing()
         {
-            var provider = new _IRtmpComEvents_EventProvider(component);
-            provider.add_RtmpProgress(OnProgress);
-            provider.add_RtmpStop(OnStop);
+            var provider = CreateProvider();
+            provider.RtmpProgress += OnProgress;
+            provider.RtmpStop += OnStop;
 
-            provider.remove_RtmpProgress(OnOtherProgress);
-            provider.remove_RtmpStart(OnStart);
+            provider.RtmpProgress -= OnOtherProgress;
+            provider.RtmpStart -= OnStart;
             Assert.Equal(2, component.Sinks.Count);
 
-            provider.remove_RtmpProgress(OnProgress);
+            provider.RtmpProgress -= OnProgress;
             Assert.Single(component.Sinks);
 
             component.RaiseProgress(7);
@@ -104,11 +115,11 @@ namespace Tests.ElmeLix
         [Fact]
         public void DisposeUnadvisesEverySink()
         {
-            var provider = new _IRtmpComEvents_EventProvider(component);
-            provider.add_RtmpProgress(OnProgress);
-            provider.add_RtmpStop(OnStop);
+            var provider = CreateProvider();
+            provider.RtmpProgress += OnProgress;
+            provider.RtmpStop += OnStop;
 
-            provider.Dispose();
+            ((IDisposable)provider).Dispose();
 
             Assert.Empty(component.Sinks);
         }
