@@ -64,7 +64,8 @@ namespace ElmeLix
         public virtual extern event _IRtmpComEvents_RtmpErrorEventHandler RtmpError;
     }
 
-    [ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden), ComEventInterface(typeof(_IRtmpComEvents), typeof(_IRtmpComEvents_EventProvider))]
+    [ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComEventInterface(typeof(_IRtmpComEvents), typeof(_IRtmpComEvents_EventProvider))]
     public interface _IRtmpComEvents_Event
     {
         event _IRtmpComEvents_RtmpProgressEventHandler RtmpProgress;
