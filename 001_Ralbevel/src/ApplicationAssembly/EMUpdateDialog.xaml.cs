@@ -19,6 +19,7 @@ using Microsoft.Win32;
 using Ralbevel.ApplicationUtils;
 using System.Reflection;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 
 namespace Ralbevel.ApplicationAssembly
 {
@@ -257,13 +258,13 @@ namespace Ralbevel.ApplicationAssembly
                         sVersion = el.Element("Version") != null ? el.Element("Version").Value : "";
 
                         // Url
-                        sUrl = el.Element("Url").Value != null ? el.Element("Url").Value : "";
+                        sUrl = el.Element("Url") != null ? el.Element("Url").Value : "";
 
                         // Change Log Url
-                        sChangeLogUrl = el.Element("ChangeLogUrl").Value != null ? el.Element("ChangeLogUrl").Value : "";
+                        sChangeLogUrl = el.Element("ChangeLogUrl") != null ? el.Element("ChangeLogUrl").Value : "";
 
                         // Upgrade Code
-                        sUpgradeCode = el.Element("UpgradeCode").Value != null ? el.Element("UpgradeCode").Value : "";
+                        sUpgradeCode = el.Element("UpgradeCode") != null ? el.Element("UpgradeCode").Value : "";
                     }
                 }
                 catch { }
@@ -432,7 +433,7 @@ namespace Ralbevel.ApplicationAssembly
 
         #region Update procedure
 
-        private void RunUpdate()
+        private bool RunUpdate()
         {
             Process p = new Process();
 
@@ -440,9 +441,80 @@ namespace Ralbevel.ApplicationAssembly
 
             try
             {
+                // Only a setup whose signature Windows trusts is started.
+                if (!IsSignatureTrusted(tempUpdatePath))
+                {
+                    return false;
+                }
                 p.Start();
             }
-            catch { }
+            catch
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        private static readonly Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WINTRUST_FILE_INFO
+        {
+            public int cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WINTRUST_DATA
+        {
+            public int cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public int dwUIChoice;
+            public int fdwRevocationChecks;
+            public int dwUnionChoice;
+            public IntPtr pFile;
+            public int dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public int dwProvFlags;
+            public int dwUIContext;
+            public IntPtr pSignatureSettings;
+        }
+
+        [DllImport("wintrust.dll", ExactSpelling = true)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [In] ref Guid pgActionID, [In] ref WINTRUST_DATA pWVTData);
+
+        /// <summary>
+        /// True only when the file carries an Authenticode signature that is intact and chains to
+        /// a root Windows trusts.
+        /// </summary>
+        private static bool IsSignatureTrusted(string filePath)
+        {
+            WINTRUST_FILE_INFO fileInfo = new WINTRUST_FILE_INFO();
+            fileInfo.cbStruct = Marshal.SizeOf(typeof(WINTRUST_FILE_INFO));
+            fileInfo.pcwszFilePath = filePath;
+
+            WINTRUST_DATA data = new WINTRUST_DATA();
+            data.cbStruct = Marshal.SizeOf(typeof(WINTRUST_DATA));
+            data.dwUIChoice = 2;      // WTD_UI_NONE
+            data.dwUnionChoice = 1;   // WTD_CHOICE_FILE
+            data.pFile = Marshal.AllocHGlobal(fileInfo.cbStruct);
+            Marshal.StructureToPtr(fileInfo, data.pFile, false);
+
+            try
+            {
+                Guid action = WINTRUST_ACTION_GENERIC_VERIFY_V2;
+                return WinVerifyTrust(new IntPtr(-1), ref action, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(data.pFile, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(data.pFile);
+            }
         }
 
         #endregion
@@ -530,7 +602,11 @@ namespace Ralbevel.ApplicationAssembly
             }
 
             // all done - lets update!
-            RunUpdate();
+            // The application stays open when the update could not be started.
+            if (!RunUpdate())
+            {
+                return;
+            }
 
             // Close main application
             if (Owner != null)

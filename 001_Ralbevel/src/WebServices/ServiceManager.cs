@@ -188,8 +188,8 @@ namespace Ralbevel.WebServices
                 Trace.WriteLine(e.Error.Message);
             }
             
-            // When DoWork threw, reading e.Result rethrows that error.
-            string url = e.Result as string;
+            // When DoWork threw, reading e.Result would rethrow that error, so it is not read.
+            string url = e.Error == null ? e.Result as string : null;
             if (!string.IsNullOrEmpty(url))
             {
                 // Only URLs starting with http or ftp are opened.
