@@ -540,9 +540,11 @@ namespace Ralbevel.ApplicationAssembly
             try
             {
                 //List all files in FTP directory
-                response = (System.Net.FtpWebResponse)ftpReq.GetResponse();
-                System.IO.StreamReader streamReader = new System.IO.StreamReader( response.GetResponseStream() );
-                fileList = streamReader.ReadToEnd();
+                using (response = (System.Net.FtpWebResponse)ftpReq.GetResponse())
+                using (System.IO.StreamReader streamReader = new System.IO.StreamReader( response.GetResponseStream() ))
+                {
+                    fileList = streamReader.ReadToEnd();
+                }
             }
             catch
             {
@@ -904,6 +906,10 @@ namespace Ralbevel.ApplicationAssembly
             catch
             {
                 sUpdateIni = null;
+            }
+            finally
+            {
+                webClient.Dispose();
             }
 
             // return

@@ -101,8 +101,8 @@ namespace Ralbevel.Localization
             // Extract language and region for current culture
             string region = cultureInfo.Name;
 
-            // Build file name for resource
-            string fileName = Assembly.GetEntryAssembly().GetName().Name + "_" + region + ".xml";
+            // Build file name for resource (a designer host has no entry assembly)
+            string fileName = Assembly.GetEntryAssembly()?.GetName().Name + "_" + region + ".xml";
 
             // Create path to XML file
             string filePath = Path.Combine( Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "translation" ), fileName );
