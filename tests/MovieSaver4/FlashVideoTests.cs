@@ -20,7 +20,7 @@ namespace Tests.MovieSaver4
         [InlineData(ResultStatus.FINISHED, "Finished")]
         [InlineData(ResultStatus.DOWNLOADERROR, "Error")]
         [InlineData(ResultStatus.CONVERSIONERROR, "Error")]
-        [InlineData(ResultStatus.DOWNLOADED, "Canceled")]
+        [InlineData(ResultStatus.DOWNLOADED, "Finished")]
         [InlineData(ResultStatus.DOWNLOADCANCELED, "Canceled")]
         [InlineData(ResultStatus.CONVERSIONCANCELED, "Canceled")]
         [InlineData(ResultStatus.PENDING, "Canceled")]

@@ -108,6 +108,7 @@ namespace DownloadData
                     case ResultStatus.CONVERTING:
                         status = TranslationManager.Instance.GetString("DownloadData.Status.Converting");
                         break;
+                    case ResultStatus.DOWNLOADED:
                     case ResultStatus.FINISHED:
                         status = TranslationManager.Instance.GetString("DownloadData.Status.Finished");
                         break;
@@ -117,7 +118,6 @@ namespace DownloadData
                     case ResultStatus.CONVERSIONERROR:
                         status = TranslationManager.Instance.GetString("DownloadData.Status.DownloadOrConvertError");
                         break;
-                    case ResultStatus.DOWNLOADED:
                     case ResultStatus.DOWNLOADCANCELED:
                     case ResultStatus.CONVERSIONCANCELED:
                     // Values not listed above also fall through to the canceled text.
@@ -182,7 +182,7 @@ namespace DownloadData
         /// </summary>
         /// <param name="name">Video name</param>
         /// <param name="url">Video url</param>
-        public FlashVideo(string name, string url)
+        public FlashVideo(string name, string url) : this()
         {
             // Fields are set directly because no listener can be attached yet, so no change event
             // is needed.
@@ -226,9 +226,8 @@ namespace DownloadData
         /// <returns>String representation of the current instance.</returns>
         public override string ToString()
         {
-            // FileName must be set before this is called; the parameterless constructor leaves it
-            // null, and calling ToString on null throws.
-            return this.fileName.ToString();
+            // The parameterless constructor leaves FileName null, which shows as an empty string.
+            return this.fileName ?? string.Empty;
         }
 
         #endregion

@@ -119,6 +119,7 @@ namespace MovieSaver4
 			}
 			catch
 			{
+				bErrorConvert = true;
 			}
 		}
 

@@ -68,7 +68,7 @@ namespace MovieSaver4
             try
             {
                 string registryName = string.Format(@"Software\{0}\{1}", company, appName);
-                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryName);
+                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(registryName).Close();
             }
 
             catch

@@ -165,7 +165,7 @@ namespace MovieSaver4
             fileDialog.SupportMultiDottedExtensions = false;
             if (File.Exists(txtFFmpegPath.Text))
             {
-                fileDialog.InitialDirectory = txtFFmpegPath.Text;
+                fileDialog.InitialDirectory = Path.GetDirectoryName(txtFFmpegPath.Text);
             }
             if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
