@@ -33,7 +33,7 @@ namespace MovieSaver4
 			InitializeEncoder();
 		}
 
-		public void AddVideoFile(ucVideoList ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop)
+		public bool AddVideoFile(ucVideoList ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop)
 		{
 			// Only the control from the most recent add call is kept.
 			m_parent = ctrl;
@@ -79,10 +79,12 @@ namespace MovieSaver4
 			}
 			catch
 			{
+				return false;
 			}
+			return true;
 		}
 
-		public void AddAudioFile(ucVideoList ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop)
+		public bool AddAudioFile(ucVideoList ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop)
 		{
 			m_parent = ctrl;
 			string text = filename + ".clip" + fileextension;
@@ -104,7 +106,9 @@ namespace MovieSaver4
 			}
 			catch
 			{
+				return false;
 			}
+			return true;
 		}
 
 		public void Run()
