@@ -26,7 +26,7 @@ namespace MovieSaver4
 		/// </summary>
 		[DllImport("ole32.dll", EntryPoint = "CoGetClassObject", ExactSpelling = true, CharSet = CharSet.Unicode, PreserveSig = false)]
 		[return: MarshalAs(UnmanagedType.Interface)]
-		private static extern object CoGetClassObject([In] [MarshalAs(UnmanagedType.LPStruct)] Guid p0, BatchEncoder.ClassContext p1, IntPtr p2, [In] [MarshalAs(UnmanagedType.LPStruct)] Guid p3);
+		private static extern object CoGetClassObject([In] [MarshalAs(UnmanagedType.LPStruct)] Guid rclsid, BatchEncoder.ClassContext dwClsContext, IntPtr pServerInfo, [In] [MarshalAs(UnmanagedType.LPStruct)] Guid riid);
 
 		public BatchEncoder()
 		{
@@ -37,27 +37,20 @@ namespace MovieSaver4
 		{
 			// Only the control from the most recent add call is kept.
 			m_parent = ctrl;
-			string text = outputpath + filename + ".clip" + fileextension;
-			System.IO.FileInfo fileInfo = new System.IO.FileInfo(text);
-			int num = 0;
+			string outputfile = outputpath + filename + ".clip" + fileextension;
+			System.IO.FileInfo fileInfo = new System.IO.FileInfo(outputfile);
+			int counter = 0;
 			// Probes for a free name: "a" in "out\" with ".mp4" tries "out\a.clip.mp4", then
 			// "out\a.clip1.clip.mp4", "out\a.clip2.clip.mp4" and so on. outputpath is joined as
 			// given, so it must end with a separator.
 			while (fileInfo.Exists)
 			{
-				num++;
-				object[] array = new object[6];
-				array[0] = outputpath;
-				array[1] = filename;
-				array[2] = ".clip";
-				array[3] = num;
-				array[4] = ".clip";
-				array[5] = fileextension;
-				text = string.Concat(array);
-				fileInfo = new System.IO.FileInfo(text);
+				counter++;
+				outputfile = outputpath + filename + ".clip" + counter + ".clip" + fileextension;
+				fileInfo = new System.IO.FileInfo(outputfile);
 			}
-			CHDX4MediaConverterJobImpl cHDX4MediaConverterJobImpl = new CHDX4MediaConverterJobImplClass();
-			cHDX4MediaConverterJobImpl.SetProfile(profilestring);
+			CHDX4MediaConverterJobImpl job = new CHDX4MediaConverterJobImplClass();
+			job.SetProfile(profilestring);
 			double iStart = 0.0;
 			double iStop = -1.0;
 			// A trim applies only when the stop is positive and after the start. Otherwise 0 and
@@ -68,14 +61,14 @@ namespace MovieSaver4
 				iStart = cutstart;
 				iStop = cutstop;
 			}
-			cHDX4MediaConverterJobImpl.CreateFileJob(text, inputfile, iStart, iStop);
+			job.CreateFileJob(outputfile, inputfile, iStart, iStop);
 			// Both stream calls pass index 0 for each argument. The audio job adds only the audio
 			// stream.
-			cHDX4MediaConverterJobImpl.AddVideoStream(0, 0);
-			cHDX4MediaConverterJobImpl.AddAudioStream(0, 0);
+			job.AddVideoStream(0, 0);
+			job.AddAudioStream(0, 0);
 			try
 			{
-				m_batchEncoder.AddJob(cHDX4MediaConverterJobImpl);
+				m_batchEncoder.AddJob(job);
 			}
 			catch
 			{
@@ -87,10 +80,10 @@ namespace MovieSaver4
 		public bool AddAudioFile(ucVideoList ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop)
 		{
 			m_parent = ctrl;
-			string text = filename + ".clip" + fileextension;
-			string profilestring2 = EMPath.GetUniqueFilePath(Path.Combine(outputpath, text));
-			CHDX4MediaConverterJobImpl cHDX4MediaConverterJobImpl = new CHDX4MediaConverterJobImplClass();
-			cHDX4MediaConverterJobImpl.SetProfile(profilestring);
+			string outputname = filename + ".clip" + fileextension;
+			string outputfile = EMPath.GetUniqueFilePath(Path.Combine(outputpath, outputname));
+			CHDX4MediaConverterJobImpl job = new CHDX4MediaConverterJobImplClass();
+			job.SetProfile(profilestring);
 			double iStart = 0.0;
 			double iStop = -1.0;
 			if (cutstop > 0.0 && cutstop - cutstart > 0.0)
@@ -98,11 +91,11 @@ namespace MovieSaver4
 				iStart = cutstart;
 				iStop = cutstop;
 			}
-			cHDX4MediaConverterJobImpl.CreateFileJob(profilestring2, inputfile, iStart, iStop);
-			cHDX4MediaConverterJobImpl.AddAudioStream(0, 0);
+			job.CreateFileJob(outputfile, inputfile, iStart, iStop);
+			job.AddAudioStream(0, 0);
 			try
 			{
-				m_batchEncoder.AddJob(cHDX4MediaConverterJobImpl);
+				m_batchEncoder.AddJob(job);
 			}
 			catch
 			{
