@@ -200,7 +200,7 @@ namespace Ralbevel.WebServices
                 }
                 else
                 {
-                    Trace.WriteLine(string.Format("no valid url found", new object[0]), "Ralbevel.Common.ServiceManager");                        
+                    Trace.WriteLine("no valid url found", "Ralbevel.Common.ServiceManager");                        
                 }
             }
 
@@ -208,7 +208,7 @@ namespace Ralbevel.WebServices
             // request can start here.
             if (requestQueue.Count > 0)
             {
-                requestBackgroundWorker.RunWorkerAsync((RegSys.NotifierType)requestQueue.Dequeue());
+                requestBackgroundWorker.RunWorkerAsync(requestQueue.Dequeue());
             }
         }
     }

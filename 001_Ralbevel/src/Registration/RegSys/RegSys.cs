@@ -421,7 +421,7 @@ namespace Ralbevel.Registration.RegSys
         //get upgrade notifier
         private string getUpgradeNotifier()
         {
-            string szResult = _RegSys.RequestService( ref _ProductID, ( EMRegSysLib.ERequestType )( RegSys.NotifierType )( RegSys.NotifierType.UPGRADE ) );
+            string szResult = _RegSys.RequestService( ref _ProductID, ( EMRegSysLib.ERequestType )( RegSys.NotifierType.UPGRADE ) );
             return szResult;
         }
 
@@ -429,7 +429,7 @@ namespace Ralbevel.Registration.RegSys
         //get plugin notifier
         private string getPluginNotifier()
         {
-            string szResult = _RegSys.RequestService( ref _ProductID, ( EMRegSysLib.ERequestType )( RegSys.NotifierType )( RegSys.NotifierType.PLUGIN ) );
+            string szResult = _RegSys.RequestService( ref _ProductID, ( EMRegSysLib.ERequestType )( RegSys.NotifierType.PLUGIN ) );
             return szResult;
         }
 
