@@ -40,7 +40,7 @@ namespace MovieSaver4
 
         double incremental = 0;
 
-        int ic = 0;
+        int iSlide_StepCount = 0;
 
         public int g_iMaxDemoDays = 2;
         public int g_iMaxTrialDays = 5;
@@ -270,10 +270,11 @@ namespace MovieSaver4
 
             scrollMainMetro.ScrollToHorizontalOffset(iSlide_CurrentScrollOffset);
 
-            ic++;
+            iSlide_StepCount++;
 
-            // ic goes from 0 to 11 before the timer stops, so eleven steps are applied.
-            if (ic > 10)
+            // iSlide_StepCount goes from 0 to 11 before the timer stops, so eleven steps are
+            // applied.
+            if (iSlide_StepCount > 10)
             {
                 timSlide.Stop();
             }
@@ -300,7 +301,7 @@ namespace MovieSaver4
 
                     incremental = (iSlide_FinishScrollOffset - iSlide_BeginScrollOffset) / 10;
 
-                    ic = 0;
+                    iSlide_StepCount = 0;
 
                     timSlide.Start();
                 }
@@ -324,7 +325,7 @@ namespace MovieSaver4
 
                     incremental = (iSlide_FinishScrollOffset - iSlide_BeginScrollOffset) / 10;
 
-                    ic = 0;
+                    iSlide_StepCount = 0;
 
                     timSlide.Start();
                 }

@@ -45,7 +45,7 @@ namespace MovieSaver4
             autoRemove = AppHelper.Instance.GetRegistryInt("Settings", "RemoveFromListAfterDownload", 0, null);
             checkAutoRemoveFromList.IsChecked = (autoRemove == 1);
 
-            ffmpegPath = (string)AppHelper.Instance.GetRegistryString("Settings", "FFmpegPath", null, null);
+            ffmpegPath = AppHelper.Instance.GetRegistryString("Settings", "FFmpegPath", null, null);
             // A stored path is shown only while that file still exists, otherwise the box stays
             // empty and the hint stays visible.
             if (ffmpegPath != null && File.Exists(ffmpegPath))
