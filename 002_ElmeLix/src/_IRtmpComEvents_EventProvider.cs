@@ -14,13 +14,11 @@ namespace ElmeLix
         private void Init()
         {
             IConnectionPoint point = null;
-            Guid guid = new Guid(new byte[] { 
-                0x2c, 0xba, 0x68, 0x59, 0x27, 0x2b, 0x1a, 70, 150, 0x16, 0x49, 0x99, 0x42, 0xba, 0xa9, 0xbd
-             });
+            Guid guid = typeof(_IRtmpComEvents).GUID;
             // A failing HRESULT throws here. Both fields then stay unset, and the next add retries
             // the lookup.
             this.m_ConnectionPointContainer.FindConnectionPoint(ref guid, out point);
-            this.m_ConnectionPoint = (IConnectionPoint)point;
+            this.m_ConnectionPoint = point;
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
