@@ -148,7 +148,6 @@ namespace Ralbevel.ApplicationAssembly
             }
             else
             {
-                #region CONS_1
                 Ralbevel.Registration.RegSys.RegSys RegSys = new Ralbevel.Registration.RegSys.RegSys(demodays, trialdays);
                 if (RegSys.RegState == Ralbevel.Registration.RegSys.RegSys.RegStates.REGISTERED)
                 {
@@ -176,7 +175,6 @@ namespace Ralbevel.ApplicationAssembly
                     date = date.AddDays(RegSys.RemainingDemoDays);
                     this.txtKeyExpireDate.Text = date.ToShortDateString();
                 }
-                #endregion
             }
 
             string eulaURL = ApplicationUtils.AppHelper.Instance.GetRegistryString("", "LicenseURL", null, Microsoft.Win32.Registry.LocalMachine, Microsoft.Win32.Registry.CurrentUser);

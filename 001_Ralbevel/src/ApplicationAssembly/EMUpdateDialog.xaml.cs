@@ -230,8 +230,6 @@ namespace Ralbevel.ApplicationAssembly
 
         }
 
-        #region State 7
-
         private void bgUpdater_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
         }
@@ -334,8 +332,6 @@ namespace Ralbevel.ApplicationAssembly
             // Set available version
             txtAvailableVersion.Text = txtProductVersion.Text;
         }
-
-        #endregion
 
         #region Helper methods
 
