@@ -335,12 +335,9 @@ namespace Ralbevel.ApplicationAssembly
 
         #region Helper methods
 
-        private bool VersionCheck(string currentversion, string serverversion)
+        private bool VersionCheck(string clientVersion, string serverVersion)
         {
             bool update = false;
-
-            string clientVersion = currentversion;
-            string serverVersion = serverversion;
 
             if (clientVersion == null || serverVersion == null)
             {

@@ -334,8 +334,6 @@ namespace Ralbevel.ApplicationAssembly
                 {
                     serverVersion = updateInfo.Element( "Version" ) != null ? updateInfo.Element( "Version" ).Value : "";
                     updateUrl = updateInfo.Element( "Url" ).Value != null ? updateInfo.Element( "Url" ).Value : "";
-                    var changLogUrl = updateInfo.Element( "ChangeLogUrl" ).Value != null ? updateInfo.Element( "ChangeLogUrl" ).Value : "";
-                    var upgradeCode = updateInfo.Element( "UpgradeCode" ).Value != null ? updateInfo.Element( "UpgradeCode" ).Value : "";
                 }
             }
             catch
@@ -389,12 +387,9 @@ namespace Ralbevel.ApplicationAssembly
         }
 
 
-        bool VersionCheck( string currentversion, string serverversion )
+        bool VersionCheck( string sCurrentVersion, string sServerVersion )
         {
             bool newVersionAvailable = false;
-
-            string sCurrentVersion = currentversion;
-            string sServerVersion = serverversion;
 
             if (sCurrentVersion == null || sServerVersion == null)
             {
@@ -879,8 +874,7 @@ namespace Ralbevel.ApplicationAssembly
                         string sWork = line.Remove(0,line.IndexOf(";")+1);
                         sServerVersion = sWork.Remove(sWork.IndexOf(";"));
 
-                        string sWork2 = sWork;
-                        sWork2 = sWork2.Remove(0,sWork2.IndexOf(";")+1);
+                        string sWork2 = sWork.Remove(0,sWork.IndexOf(";")+1);
                         sWork2 = sWork2.Remove(sWork2.IndexOf(";"));
 
                         this.sUpdateUrl = sWork2;
